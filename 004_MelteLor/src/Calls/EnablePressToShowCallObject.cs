@@ -1,0 +1,30 @@
+namespace MelteLor.Calls
+{
+	/// <summary>
+	/// Request with command bytes 207/3 and no payload.
+	/// </summary>
+	public class EnablePressToShowCallObject : CallObject
+	{
+		public override byte Header_0 { get; set; } = (byte)207;
+
+		public override byte Header_1 { get; set; } = (byte)3;
+
+		public EnablePressToShowCallObject()
+		{
+		}
+
+		public override byte[] GetNextDataBlock()
+		{
+			int i = 0;
+			this.dataBuffer = new byte[13];
+			for (i = 0; i < CallObject.DEFAULT_HEADER.Length; ++i)
+			{
+				this.dataBuffer[i] = CallObject.DEFAULT_HEADER[i];
+			}
+			this.dataBuffer[i++] = this.Header_0;
+			this.dataBuffer[i++] = this.Header_1;
+			this.dataBuffer[i++] = (byte)0;
+			return this.dataBuffer;
+		}
+	}
+}
