@@ -15,4 +15,14 @@ internal sealed class ResourceStrings {
     
     internal ResourceStrings() {
     }
+    
+    /// <summary>
+    ///   Returns the cached ResourceManager instance used by this class.
+    /// </summary>
+    internal static global::System.Resources.ResourceManager GetResourceManager() {
+        if (object.ReferenceEquals(resourceMan, null)) {
+            resourceMan = new global::System.Resources.ResourceManager("BootloaderLibrary.ResourceStrings", typeof(ResourceStrings).Assembly);
+        }
+        return resourceMan;
+    }
 }

@@ -25,7 +25,7 @@ namespace BootloaderLibrary.Network.Message
             // UDPMessageTypeEnum.
             command[0] = 0x02;
 
-            ushort crc = LegacyPlaceholder.CalculateCrc16(command);
+            ushort crc = CRCCalculator.CalculateCRC(command);
             dataBuffer[0] = command[0];
             dataBuffer[1] = (byte)crc;
             dataBuffer[2] = (byte)(crc >> 8);

@@ -27,7 +27,7 @@ namespace BootloaderLibrary.Network.Message
             // changes what is sent.
             command[0] = (byte)UDPMessageTypeEnum.JUMP_TO_APP;
 
-            ushort crc = LegacyPlaceholder.CalculateCrc16(command);
+            ushort crc = CRCCalculator.CalculateCRC(command);
             dataBuffer[0] = command[0];
             dataBuffer[1] = (byte)crc;
             dataBuffer[2] = (byte)(crc >> 8);

@@ -21,7 +21,7 @@ namespace BootloaderLibrary.Network.Message
             // Despite the class name, the command byte is READ_CRC, which is pinned at 7.
             command[0] = (byte)UDPMessageTypeEnum.READ_CRC;
 
-            ushort crc = LegacyPlaceholder.CalculateCrc16(command);
+            ushort crc = CRCCalculator.CalculateCRC(command);
             dataBuffer[0] = command[0];
             dataBuffer[1] = (byte)crc;
             dataBuffer[2] = (byte)(crc >> 8);

@@ -54,7 +54,7 @@ namespace BootloaderLibrary.Network.Message
             // The CRC covers the command byte and the line data but not itself.
             dataBuffer = CombineByteArray(command, sixTeenPackets);
 
-            ushort calcCrc = LegacyPlaceholder.CalculateCrc16(dataBuffer);
+            ushort calcCrc = CRCCalculator.CalculateCRC(dataBuffer);
             command = new byte[2];
             command[0] = (byte)calcCrc;
             command[1] = (byte)(calcCrc >> 8);

@@ -42,7 +42,7 @@ namespace BootloaderLibrary.Network.Message
 
             // The CRC is computed over the unescaped command; escaping happens after the CRC is
             // appended.
-            ushort crc = LegacyPlaceholder.CalculateCrc16(command);
+            ushort crc = CRCCalculator.CalculateCRC(command);
             dataBuffer[0] = command[0];
             dataBuffer[1] = command[1];
             dataBuffer[2] = command[2];
