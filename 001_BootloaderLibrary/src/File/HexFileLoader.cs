@@ -104,7 +104,7 @@ namespace BootloaderLibrary.File {
                 using (Aes aes = Aes.Create()) {
                     // Set key and IV (secret must match the one used when encrypting
                     aes.KeySize = 256;
-                    aes.Key = Convert.FromBase64String("<base64-encoded AES-256 key>");
+                    aes.Key = Convert.FromBase64String("kyVIoIMWgdrX70LNji5ph3hcB0UbDnOjkh57hCzkbt4=");
                     aes.IV =  new byte[] {0x86, 0x96, 0x4B, 0x7C, 0xEF, 0xAB, 0x6E, 0x6E, 0xDF, 0xCD, 0xEF, 0xF0, 0x29, 0x3B, 0x31, 0x42};
                     aes.Mode = CipherMode.CBC;
                     aes.Padding = PaddingMode.PKCS7;
@@ -122,6 +122,8 @@ namespace BootloaderLibrary.File {
                 }
 
             }
+
+            ParseFirmwareFile(ref firmwareFile);
 
             return firmwareFile;
         }
@@ -362,7 +364,7 @@ namespace BootloaderLibrary.File {
         /// <param name="length">The number of bytes to copy.</param>
         /// <returns></returns>
         private static byte[] SubArray(byte[] data, UInt32 destination, UInt32 length) {
-            UInt32 len = length == 0 ? (UInt32)(data.Length - destination) : length - destination;
+            UInt32 len = length == 0 ? (UInt32)(data.Length - destination) : length;
             byte[] result = new byte[len];
 
             UInt32 j = 0;

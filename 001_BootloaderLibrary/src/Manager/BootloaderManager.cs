@@ -78,6 +78,9 @@ namespace BootloaderLibrary.Manager {
             udpSession2.OpenSession(new IPEndPoint(target, 6234));
 
             FirmwareFile file = ValidateExecutableFileFromPackage(packageFilePath, bootloaderCode, hardwareGuid);
+            if(file == null)
+                return;
+
             Thread t = new Thread(() => UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file));
             t.Start();
         }

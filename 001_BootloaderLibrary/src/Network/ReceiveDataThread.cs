@@ -65,8 +65,7 @@ namespace BootloaderLibrary.Network
                 //make sure we close down on last UDP read loop
                 if (mSendSemaphore != null)
                 {
-                    // Wakes a loop blocked on Wait so it can see mRunning is false; that final
-                    // pass may still block in Receive until the socket is closed.
+                    // Wakes a loop blocked on Wait so it can see mRunning is false and end.
                     mSendSemaphore.Release();
                 }
             }
@@ -86,6 +85,12 @@ namespace BootloaderLibrary.Network
                     //Block until Semaphore release from send thread
                     //when send message is completed
                     mSendSemaphore.Wait();
+                    // Released by Stop: end here, so that no reply meant for the next message
+                    // on this socket is received by this thread.
+                    if (!mRunning)
+                    {
+                        break;
+                    }
                     // Receive blocks, and mIPEndpoint is overwritten with the sender's address.
                     SetResponseBuffer(mUDPSocket.Receive(ref mIPEndpoint));
                     //Notify send task we have received message
