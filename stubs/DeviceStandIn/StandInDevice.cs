@@ -226,6 +226,8 @@ public class StandInDevice : IDisposable
                 log("Bootloader: flash erased.");
                 return Answer(0x02, 0);
             case 0x03:
+                if (writtenEnd == 0)
+                    log("Bootloader: writing the HEX records to flash.");
                 WriteRecords(content);
                 return Answer(0x03, 0);
             case 0x04:
