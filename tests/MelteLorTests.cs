@@ -18,7 +18,7 @@ public class MelteLorCallTests
             (new RestartNetworkCallObject(), 1, 7), (new GetFastLoadStatusCallObject(), 206, 0), (new IdentifyModuleBySerialNumberCallObject(new byte[6], true), 1, 1) })
         {
             byte[] block = call.GetNextDataBlock();
-            Assert.Equal(CallObject.DEFAULT_HEADER, block[..9]);
+            Assert.Equal(CallbackObject.DEFAULT_HEADER, block[..9]);
             Assert.Equal((header0, header1), (block[9], block[10]));
         }
         Assert.Equal(new byte[] { 0, 2, 1, 1 }, Fields(new StartRandomSearchCallObject(2, 1, true), 11));
@@ -233,6 +233,7 @@ public class MelteLorCallbackTests
         reply[26] = (byte)FastLoadInfo.FastLoadInfoStatus.Updating_Module;
         reply[32] = 3;
         reply[37] = 5;
+        new byte[] { 4, 5, 7, 13, 30, 59 }.CopyTo(reply, 16);
         reply[112] = 0b0011_1010;        // updated: 1, 3, 4, 5
         reply[162] = 0b0000_0110;        // online: 1, 2
         reply[212] = 0b0001_0010;        // IR ok: 1, 4
@@ -244,6 +245,7 @@ public class MelteLorCallbackTests
         FastLoadInfo info = callback.FastLoadInfo;
         Assert.True(callback.CallCompleted);
         Assert.Equal((2, 4, true, true), (info.OnlineCount, info.UpdatedCount, info.HasIROkMap, info.HasIRConnectedMap));
+        Assert.Equal(new DateTime(2007, 5, 4, 13, 30, 59), info.Timestamp);
         Assert.Equal(FastLoadInfo.FastLoadInfoOnlineStatus.ONLINE, info.GetOnlineStatusForModuleID(1));
         Assert.Equal(FastLoadInfo.FastLoadInfoOnlineStatus.OFFLINE, info.GetOnlineStatusForModuleID(2));
         Assert.Equal(FastLoadInfo.FastLoadInfoOnlineStatus.DEVICE_MISMATCH, info.GetOnlineStatusForModuleID(3));
@@ -329,8 +331,9 @@ public class MelteLorCallbackTests
         CallObject next = prepare.NextCall;
         GetDownloadPackgeSliceCallbackObject download = Assert.IsType<GetDownloadPackgeSliceCallbackObject>(next.ExpectedeCallBack);
 
-        while (!download.CallCompleted)
+        for (int slice = 0; !download.CallCompleted; slice++)
         {
+            Assert.True(slice < (stored.Length + 511) / 512, "more slices than the file needs");
             int offset = BitConverter.ToUInt16(next.GetNextDataBlock(), 12);
             download.ParseData(Slice(offset, stored.Skip(offset).Take(512).ToArray()), Processor);
             next = download.NextCall;

@@ -223,7 +223,7 @@ namespace MelteLor.Callbacks
 			}
 			try
 			{
-				return DateTime.Parse(array[startPos + 1].ToString() + "/" + array[startPos].ToString() + "/20" + array[startPos + 2].ToString() + " " + array[startPos + 3].ToString() + ":" + array[startPos + 4].ToString() + ":" + array[startPos + 5].ToString(), new CultureInfo("en-US"));
+				return DateTime.Parse(array[startPos + 1].ToString() + "/" + array[startPos].ToString() + "/" + (2000 + array[startPos + 2]).ToString() + " " + array[startPos + 3].ToString() + ":" + array[startPos + 4].ToString() + ":" + array[startPos + 5].ToString(), new CultureInfo("en-US"));
 			}
 			catch (Exception)
 			{
