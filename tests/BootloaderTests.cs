@@ -1,7 +1,11 @@
 using BootloaderLibrary;
 using BootloaderLibrary.File;
 using BootloaderLibrary.Manager;
+using BootloaderLibrary.Network;
+using BootloaderLibrary.Network.Message;
+using BootloaderLibrary.Network.Response;
 using DeviceStandIn;
+using System.Net;
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -120,6 +124,17 @@ public class FirmwareFileTests
     }
 
     [Fact]
+    public void ReplyFields_StringReadsItsLength_UnixTimestampCountsSeconds()
+    {
+        byte[] reply = Encoding.ASCII.GetBytes("ABCD");
+        Assert.Equal("ABCD", UDPResponse.ExtractStringFromByteArray(reply, 0, 4));
+        Assert.Equal("AB", UDPResponse.ExtractStringFromByteArray(reply, 0, 2));
+        byte[] timestamp = [0, 0, 0x65, 0x53, 0xF1, 0x00];
+        Assert.Equal(DateTime.UnixEpoch.AddSeconds(1_700_000_000), UDPResponse.ExtractUnixTimestampFromByteArray(timestamp, 0));
+        Assert.Equal(DateTime.UnixEpoch.AddSeconds(1_700_000_000), MelteLor.Callbacks.CallbackObject.ExtractUnixTimestampFromByteArray(timestamp, 0));
+    }
+
+    [Fact]
     public void Status_HasItsStepAndDefaultMessage()
     {
         foreach (BootloaderStatusEnum value in Enum.GetValues<BootloaderStatusEnum>())
@@ -180,6 +195,21 @@ public class FirmwareUpdateTests
         // Each reply reaches the message it answers, so no step is sent twice.
         Assert.Single(deviceLog, line => line.Contains("erased"));
         Assert.Single(deviceLog, line => line.Contains("verify"));
+    }
+
+    [Fact]
+    public void Session_ClosedAndOpenedAgain_SendsOnItsNewSocket()
+    {
+        using StandInDevice device = StartDevice(12);
+        UDPSession session = new UDPSession();
+        IPEndPoint processor = new IPEndPoint(IPAddress.Loopback, UDPSession.SMARTHUB_PORT);
+        session.OpenSession(processor);
+        session.CloseSession();
+        session.OpenSession(processor);
+
+        Assert.NotNull(session.SendMessage(new UDPMessageRebootSmarthub()));
+        Assert.True(device.InBootloader);
+        session.CloseSession();
     }
 
     [Fact]

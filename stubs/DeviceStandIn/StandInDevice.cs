@@ -270,7 +270,7 @@ public class StandInDevice : IDisposable
                     writtenEnd = Math.Max(writtenEnd, mapped + (uint)count);
                     break;
                 case 0x02:
-                    segmentBase = (uint)(data[0] << 16 | data[1] << 8);
+                    segmentBase = (uint)(data[0] << 12 | data[1] << 4);
                     linearBase = 0;
                     break;
                 case 0x04:

@@ -52,6 +52,8 @@ namespace BootloaderLibrary.File {
                         }
                     }
                 }
+            } else {
+                throw new FileNotFoundException("Firmware file not found.", filename);
             }
 
             ParseFirmwareFile(ref firmwareFile);
@@ -99,7 +101,8 @@ namespace BootloaderLibrary.File {
                 firmwareFile.bootloaderCode = selectedFile.BootloaderCode;
                 firmwareFile.Guid = selectedFile.Guid;
 
-                var otapEntry = archive.GetEntry(selectedFile.FileName);
+                var otapEntry = archive.GetEntry(selectedFile.FileName)
+                    ?? throw new Exception($"{selectedFile.FileName} not found in package.");
 
                 using (Aes aes = Aes.Create()) {
                     // Set key and IV (secret must match the one used when encrypting
@@ -300,7 +303,7 @@ namespace BootloaderLibrary.File {
 
                     case RecordTypeCode.ExtendedSegmentAddress:
                         //Update the extended segment address
-                        v.segmentBase = (UInt32)((v.Data[0] << 16) & 0xff0000) | (UInt32)((v.Data[1] << 8) & 0xff00);
+                        v.segmentBase = (UInt32)((v.Data[0] << 12) & 0xff000) | (UInt32)((v.Data[1] << 4) & 0xff0);
                         v.linearBase = 0;
                         break;
 
@@ -321,7 +324,7 @@ namespace BootloaderLibrary.File {
             v.MinAddress = v.MinAddress - (v.MinAddress & 0x3);
 
             //4-byte align
-            v.MaxAddress = (v.MaxAddress + (v.MaxAddress & 0x3));
+            v.MaxAddress = (v.MaxAddress + 0x3) & ~0x3u;
 
             startAddress = v.MinAddress;
             endAddress = v.MaxAddress;

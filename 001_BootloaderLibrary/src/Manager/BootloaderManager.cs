@@ -44,7 +44,7 @@ namespace BootloaderLibrary.Manager {
             udpSession1.OpenSession(new IPEndPoint(target, 2006));
             udpSession2.OpenSession(new IPEndPoint(target, 6234));
 
-            Thread t = new Thread(() => UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file));
+            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession2.CloseSession(); });
             t.Start();
         }
 
@@ -55,7 +55,7 @@ namespace BootloaderLibrary.Manager {
             udpSession1.OpenSession(new IPEndPoint(target, 2006));
             udpSession2.OpenSession(new IPEndPoint(target, 6234));
 
-            Thread t = new Thread(() => UpdateProcessorFirmwareWithPackageProcess(udpSession1, udpSession2, packageFilePath, driverGuid));
+            Thread t = new Thread(() => { UpdateProcessorFirmwareWithPackageProcess(udpSession1, udpSession2, packageFilePath, driverGuid); udpSession2.CloseSession(); });
             t.Start();
         }
 
@@ -78,10 +78,13 @@ namespace BootloaderLibrary.Manager {
             udpSession2.OpenSession(new IPEndPoint(target, 6234));
 
             FirmwareFile file = ValidateExecutableFileFromPackage(packageFilePath, bootloaderCode, hardwareGuid);
-            if(file == null)
+            if(file == null) {
+                udpSession1.CloseSession();
+                udpSession2.CloseSession();
                 return;
+            }
 
-            Thread t = new Thread(() => UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file));
+            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession2.CloseSession(); });
             t.Start();
         }
         
@@ -412,13 +415,13 @@ namespace BootloaderLibrary.Manager {
             }
 
             FirmwareFile file = loader.OpenFileFromPackage(filePath, bootloaderCode, guid);
-            _progress.Report(new BootloaderStatus(
-                BootloaderStatus.BootloaderStatusEnum.OPENED_FILE,
-                file.Guid, file.bootloaderCode));
-
             if(file == null) {
                 throw new Exception($"The release package does not contain a valid firmware update for {bootloaderCode}.");
             }
+
+            _progress.Report(new BootloaderStatus(
+                BootloaderStatus.BootloaderStatusEnum.OPENED_FILE,
+                file.Guid, file.bootloaderCode));
 
             return file;
         }

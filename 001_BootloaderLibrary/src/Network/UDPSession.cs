@@ -59,6 +59,7 @@ namespace BootloaderLibrary.Network
         public void CloseSession()
         {
             _udpClient.Close();
+            _sessionOpen = false;
         }
 
         /// <summary>

@@ -197,8 +197,8 @@ namespace MelteLor.Callbacks
 		}
 
 		/// <summary>
-		/// Bytes 2–5 form a big-endian count of 100 ns ticks after the Unix epoch. Bytes 0–1 are
-		/// ignored. For example, 10,000,000 gives one second past the epoch.
+		/// Bytes 2–5 form a big-endian count of seconds after the Unix epoch. Bytes 0–1 are
+		/// ignored. For example, 60 gives one minute past the epoch.
 		/// </summary>
 		public static DateTime ExtractUnixTimestampFromByteArray(byte[] array, int startPos)
 		{
@@ -207,8 +207,8 @@ namespace MelteLor.Callbacks
 				return DateTime.MinValue;
 			}
 			long i = ((long)array[startPos + 2] << 24) + ((long)array[startPos + 3] << 16) + ((long)array[startPos + 4] << 8) + array[startPos + 5];
-			TimeSpan _t = TimeSpan.FromTicks(i);
-			return DateTime.UnixEpoch + TimeSpan.FromTicks(i);
+			TimeSpan _t = TimeSpan.FromSeconds(i);
+			return DateTime.UnixEpoch + TimeSpan.FromSeconds(i);
 		}
 
 		/// <summary>

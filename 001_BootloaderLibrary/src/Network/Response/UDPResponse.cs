@@ -181,9 +181,8 @@ namespace BootloaderLibrary.Network.Response
 
             using (var memoryStream = new MemoryStream())
             {
-                // The loop is inclusive, so it reads length + 1 bytes and does not stop at zero
-                // bytes.
-                for (int i = startPos; i <= startPos + length; i++)
+                // Reads exactly length bytes and does not stop at zero bytes.
+                for (int i = startPos; i < startPos + length; i++)
                 {
                     memoryStream.WriteByte(array[i]);
                 }
@@ -218,11 +217,11 @@ namespace BootloaderLibrary.Network.Response
                 return DateTime.MinValue; // Invalid startPos provided
             }
 
-            // Only bytes +2 to +5 are used, as a big-endian count of 100 ns ticks after the Unix
+            // Only bytes +2 to +5 are used, as a big-endian count of seconds after the Unix
             // epoch; bytes +0 and +1 are ignored.
             long offset = (long)(((long)array[startPos + 2] << 24) + ((long)array[startPos + 3] << 16) + ((long)array[startPos + 4] << 8) + (long)array[startPos + 5]);
 
-            return (DateTime.UnixEpoch + TimeSpan.FromTicks(offset));
+            return (DateTime.UnixEpoch + TimeSpan.FromSeconds(offset));
         }
 
         public static DateTime ExtractTimestampFromByteArray(byte[] array, int startPos)
