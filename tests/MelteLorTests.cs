@@ -110,7 +110,9 @@ public class MelteLorCallbackTests
 
         callback.ParseData(Reply(4, 9, 82), Processor);
         Assert.False(callback.CallCompleted);
-        callback.ParseData(reply, Processor);
+        // A reply that fails to parse leaves the callback free for the next one.
+        Assert.Throws<NullReferenceException>(() => callback.ParseData(reply, null));
+        Assert.True(Task.Run(() => callback.ParseData(reply, Processor)).Wait(TimeSpan.FromSeconds(5)));
         callback.ParseData(reply, Processor);
 
         ProcessorInfo info = Assert.Single(callback.ProcessorInfos);
@@ -132,6 +134,8 @@ public class MelteLorCallbackTests
         reply[38] = 128;
         GetBIOSVersionCallbackObject callback = new GetBIOSVersionCallbackObject();
 
+        callback.ParseData(Reply(207, 3, 12), Processor);
+        Assert.False(callback.CallCompleted);
         callback.ParseData(reply, Processor);
 
         BIOSInfos bios = callback.biosInfo;
@@ -240,6 +244,8 @@ public class MelteLorCallbackTests
         reply[312] = 0b0000_1010;        // connected: 1, 3
         GetFastLoadStatusCallbackObject callback = new GetFastLoadStatusCallbackObject();
 
+        callback.ParseData(Reply(206, 0, 14), Processor);
+        Assert.False(callback.CallCompleted);
         callback.ParseData(reply, Processor);
 
         FastLoadInfo info = callback.FastLoadInfo;
@@ -261,6 +267,7 @@ public class MelteLorCallbackTests
         withoutIR.ParseData(shortReply, Processor);
         Assert.False(withoutIR.FastLoadInfo.HasIRConnectedMap);
         Assert.Equal(FastLoadInfo.FastLoadInfoOnlineStatus.ONLINE, withoutIR.FastLoadInfo.GetOnlineStatusForModuleID(2));
+        Assert.Equal(FastLoadInfo.FastLoadInfoUpdateStatus.NOT_UPDATED, withoutIR.FastLoadInfo.GetUpdateStatusForModuleID(1, true));
     }
 
     private static byte[] LightsReply(int groups, int group, int items)

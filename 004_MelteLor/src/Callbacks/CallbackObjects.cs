@@ -241,14 +241,14 @@ namespace MelteLor.Callbacks
                     }
                     else
                     {
-                        bool[] irOkMap = IROKBoolMap;
-                        bool[] irErrorMap = IRErrorBoolMap;
+                        bool[] irOkMap = HasIROkMap ? IROKBoolMap : new bool[0];
+                        bool[] irErrorMap = HasIRErrorMap ? IRErrorBoolMap : new bool[0];
                         bool hasIR = false;
-                        if (updatedMap[moduleID])
+                        if (updatedMap[moduleID] && moduleID < irOkMap.Length)
                         {
                             hasIR = true;
                         }
-                        if (irOkMap[moduleID] && hasIR)
+                        if (hasIR && irOkMap[moduleID])
                         {
                             retVal = FastLoadInfoUpdateStatus.UPDATED;
                         }
@@ -477,68 +477,76 @@ namespace MelteLor.Callbacks
         public override void ParseData(byte[] data, IPEndPoint ipEndPoint)
         {
             semaphore.Wait();
-            base.ParseData(data, ipEndPoint);
-            if (data.Length >= 15)
+            try
             {
-                if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
+                base.ParseData(data, ipEndPoint);
+                if (data.Length >= 15)
                 {
-                    semaphore.Release();
-                    return;
+                    if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
+                    {
+                        semaphore.Release();
+                        return;
+                    }
+                    if (data[9] != Header_0)
+                    {
+                        semaphore.Release();
+                        return;
+                    }
+                    if (data[10] != Header_1)
+                    {
+                        semaphore.Release();
+                        return;
+                    }
+                    ProcessorInfo currentProc = new ProcessorInfo();
+                    currentProc.IP = ipEndPoint.Address.ToString();
+                    currentProc.Name = ExtractC_StringFromByteArray(Data, 12);
+                    if (data.Length >= 82)
+                    {
+                        int pos = 32;
+                        currentProc.Version = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
+
+                        pos = 42;
+                        currentProc.SerialNumber = ExtractC_StringFromByteArray(data, pos, 16);
+
+                        pos = 62;
+                        currentProc.IPIntValues[0] = data[pos];
+                        currentProc.IPIntValues[1] = data[pos + 1];
+                        currentProc.IPIntValues[2] = data[pos + 2];
+                        currentProc.IPIntValues[3] = data[pos + 3];
+                        currentProc.IP = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
+
+                        pos += 4;
+                        currentProc.MaskIntValues[0] = data[pos];
+                        currentProc.MaskIntValues[1] = data[pos + 1];
+                        currentProc.MaskIntValues[2] = data[pos + 2];
+                        currentProc.MaskIntValues[3] = data[pos + 3];
+                        currentProc.Mask = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
+
+                        pos += 4;
+                        currentProc.GatewayIntValues[0] = data[pos];
+                        currentProc.GatewayIntValues[1] = data[pos + 1];
+                        currentProc.GatewayIntValues[2] = data[pos + 2];
+                        currentProc.GatewayIntValues[3] = data[pos + 3];
+                        currentProc.Gateway = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
+
+                        pos += 4;
+                        currentProc.MacAddressIntValues[0] = data[pos];
+                        currentProc.MacAddressIntValues[1] = data[pos + 1];
+                        currentProc.MacAddressIntValues[2] = data[pos + 2];
+                        currentProc.MacAddressIntValues[3] = data[pos + 3];
+                        currentProc.MacAddressIntValues[4] = data[pos + 4];
+                        currentProc.MacAddressIntValues[5] = data[pos + 5];
+                        currentProc.MacAddress = $"{data[pos]:X2}:{data[pos + 1]:X2}:{data[pos + 2]:X2}:{data[pos + 3]:X2}:{data[pos + 4]:X2}:{data[pos + 5]:X2}";
+                    }
+                    AddProcessorInfo(currentProc);
                 }
-                if (data[9] != Header_0)
-                {
-                    semaphore.Release();
-                    return;
-                }
-                if (data[10] != Header_1)
-                {
-                    semaphore.Release();
-                    return;
-                }
-                ProcessorInfo currentProc = new ProcessorInfo();
-                currentProc.IP = ipEndPoint.Address.ToString();
-                currentProc.Name = ExtractC_StringFromByteArray(Data, 12);
-                if (data.Length >= 82)
-                {
-                    int pos = 32;
-                    currentProc.Version = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
-
-                    pos = 42;
-                    currentProc.SerialNumber = ExtractC_StringFromByteArray(data, pos, 16);
-
-                    pos = 62;
-                    currentProc.IPIntValues[0] = data[pos];
-                    currentProc.IPIntValues[1] = data[pos + 1];
-                    currentProc.IPIntValues[2] = data[pos + 2];
-                    currentProc.IPIntValues[3] = data[pos + 3];
-                    currentProc.IP = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
-
-                    pos += 4;
-                    currentProc.MaskIntValues[0] = data[pos];
-                    currentProc.MaskIntValues[1] = data[pos + 1];
-                    currentProc.MaskIntValues[2] = data[pos + 2];
-                    currentProc.MaskIntValues[3] = data[pos + 3];
-                    currentProc.Mask = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
-
-                    pos += 4;
-                    currentProc.GatewayIntValues[0] = data[pos];
-                    currentProc.GatewayIntValues[1] = data[pos + 1];
-                    currentProc.GatewayIntValues[2] = data[pos + 2];
-                    currentProc.GatewayIntValues[3] = data[pos + 3];
-                    currentProc.Gateway = $"{data[pos]}.{data[pos + 1]}.{data[pos + 2]}.{data[pos + 3]}";
-
-                    pos += 4;
-                    currentProc.MacAddressIntValues[0] = data[pos];
-                    currentProc.MacAddressIntValues[1] = data[pos + 1];
-                    currentProc.MacAddressIntValues[2] = data[pos + 2];
-                    currentProc.MacAddressIntValues[3] = data[pos + 3];
-                    currentProc.MacAddressIntValues[4] = data[pos + 4];
-                    currentProc.MacAddressIntValues[5] = data[pos + 5];
-                    currentProc.MacAddress = $"{data[pos]:X2}:{data[pos + 1]:X2}:{data[pos + 2]:X2}:{data[pos + 3]:X2}:{data[pos + 4]:X2}:{data[pos + 5]:X2}";
-                }
-                AddProcessorInfo(currentProc);
+                semaphore.Release();
             }
-            semaphore.Release();
+            catch
+            {
+                semaphore.Release();
+                throw;
+            }
             RetainedRequest = true;
             if ((processorInfos.Count > 0))
                 CallCompleted = true;
@@ -624,6 +632,8 @@ namespace MelteLor.Callbacks
                 if (data[9] != Header_0)
                     return;
                 if (data[10] != Header_1)
+                    return;
+                if (data.Length < 17)
                     return;
 
                 Addr = data[13] + (data[14] << 8);

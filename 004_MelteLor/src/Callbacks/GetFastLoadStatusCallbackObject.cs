@@ -22,6 +22,7 @@ namespace MelteLor.Callbacks
         public override void ParseData(byte[] data, IPEndPoint ipEndPoint)
         {
             base.ParseData(data,ipEndPoint);
+            if(data.Length < 211) { return; }
             if(data.Length >= 15)
             {
                 if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length)) { return; }
