@@ -29,7 +29,7 @@ public class FastLoadImageTests
         Assert.Equal(10 + 37 + 32, image.Length);
         Assert.Equal(image.Length, BitConverter.ToInt32(image, 0));
         Assert.Equal((2, 10), (BitConverter.ToUInt16(image, 4), image[9]));
-        Assert.Equal(new byte[] { 1, 7, 0, 0xF6, 0xB4, 0x02, 0x01, 59 }, image[10..18]);
+        Assert.Equal(new byte[] { 1, 7, 0, 0xDD, 0xB2, 0x02, 0x01, 59 }, image[10..18]);
         Assert.Equal("Living\0\0\0\0Dimmer\0\0\0\0", Encoding.ASCII.GetString(image, 18, 20));
         Assert.Equal(new byte[] { 2, 30, 3, 1, 2, 3, 2, 4, 5 }, image[38..47]);
         Assert.Equal(new byte[] { 1, 2, 0 }, image[47..50]);
@@ -87,7 +87,7 @@ public class FastLoadImageTests
     {
         ProfileParser parser = new ProfileParser("{\"IpAddress\": \"10.0.0.2\", \"Port\": 2006, \"DeviceProfiles\": [" +
             "{\"Address\": 1, \"DevModel\": 59, \"FwName\": \"MIX\", \"FwExtName\": \"\", \"Profiles\": [" +
-            "{\"Name\": \"Blind\", \"OpenTime\": 20}, {\"Name\": \"Lamp\", \"IsDimmerable\": true, \"CurvePoints\": [{\"X\": 1.5}]}, {\"Name\": \"Unknown\"}]}," +
+            "{\"Name\": \"Blind\", \"OpenTime\": 20}, {\"Name\": \"Lamp\", \"IsDimmerable\": true, \"CurvePoints\": [{\"X\": 1.5}]}, {\"Name\": \"Unknown\"}, null]}," +
             "{\"Address\": 2, \"DevModel\": 61, \"FwName\": \"SHD\", \"FwExtName\": \"\", \"Profiles\": [{\"Name\": \"A\", \"CloseTime\": 9}, {\"Name\": \"B\"}]}," +
             "{\"Address\": 3, \"DevModel\": 21, \"FwName\": \"SNS\", \"FwExtName\": \"WLUX\", \"Profiles\": [{\"Name\": \"W\", \"SensorLUX\": 5}]}," +
             "{\"Address\": 4, \"DevModel\": 5, \"FwName\": \"KPD\", \"FwExtName\": \"\", \"Profiles\": [{\"Name\": \"K\"}]}]}");
@@ -97,6 +97,11 @@ public class FastLoadImageTests
         Assert.Equal(20, Assert.IsType<ShadeProfile>(mixed[0]).OpenTime);
         Assert.Equal(1.5f, Assert.Single(Assert.IsType<CircuitProfile>(mixed[1]).CurvePoints).X);
         Assert.Null(mixed[2]);
+        Assert.Null(mixed[3]);
+        CircuitProfile copy = (CircuitProfile)mixed[1].DeepCopy();
+        copy.CurvePoints[0].X = 9;
+        copy.CurvePoints.Clear();
+        Assert.Equal(1.5f, Assert.Single(((CircuitProfile)mixed[1]).CurvePoints).X);
         Assert.Equal(9, Assert.IsType<ShadeProfile>(parser.DeviceProfiles[1].Profiles[0]).CloseTime);
         Assert.Equal(2, parser.DeviceProfiles[1].Profiles.Count);
         Assert.Equal(5, Assert.IsType<WideluxProfile>(Assert.Single(parser.DeviceProfiles[2].Profiles)).SensorLUX);
@@ -121,7 +126,7 @@ public class HvacUploadTests
 
         new FastLoadHVACPackge(HvacJson(image), ref udp, IPAddress.Loopback, true).Start(0);
 
-        byte[] expected = [.. image, .. Enumerable.Repeat((byte)0xFF, 3 * 4096 - image.Length)];
+        byte[] expected = [.. image, .. Enumerable.Repeat((byte)0xFF, 2 * 4096 - image.Length)];
         Assert.Equal(expected, device.UploadedBlocks().SelectMany(block => block).ToArray());
         Assert.Equal(expected, File.ReadAllBytes("127.0.0.1.bin"));
     }
@@ -156,7 +161,7 @@ public class HvacUploadTests
 
         Assert.True(processor.Wait(5000));
         IEnumerable<string> Block(int block) => Enumerable.Range(0, 8).Select(chunk => $"{block}:{chunk * 512}");
-        Assert.Equal(["0:0", .. Block(0), "command 1", .. Block(0), "command 1", .. Block(1), "command 1", "command 4"], received);
+        Assert.Equal(["0:0", .. Block(0), "command 1", .. Block(0), "command 1", "command 4"], received);
     }
 
     [Fact]

@@ -92,9 +92,9 @@ namespace HsTransferProtocolLibrary.Packages
 
         public override void LoadNextDataBlockId()
         {
-            // The block index advances while it is below the starting block plus the count.
-            // Otherwise command 4 is sent.
-            if (BlockIdx < ucHSBlocoInicio + ucHSBlocosEnvio)
+            // The block index advances while the next block is below the starting block plus the
+            // count. Otherwise command 4 is sent.
+            if (BlockIdx + 1 < ucHSBlocoInicio + ucHSBlocosEnvio)
             {
                 BlockIdx++;
                 

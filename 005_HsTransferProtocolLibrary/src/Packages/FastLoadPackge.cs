@@ -297,8 +297,9 @@ namespace HsTransferProtocolLibrary.Packages
         /// <param name="length">Length of the call</param>
         public void RecordCall(byte[] call, int length)
         {
-            /* place the length of currentcall in the image */
+            /* place the length of currentcall in the image, and in the CallsData array for the CRC */
             deviceData[CurrentPos++] = (byte)length;
+            CallsData[CallDataPos++] = (byte)length;
 
             for (int i = 0; i < length; i++)
             {
@@ -365,9 +366,8 @@ namespace HsTransferProtocolLibrary.Packages
             ushort crc = 0xFFFF;
             ushort aux;
 
-            // The loop runs CallSize times, which includes one count per length byte. It therefore
-            // also reads CallCount bytes past the payload copied into CallsData, and those bytes
-            // stay zero after a fresh StartRecord.
+            // The loop runs CallSize times: every call's length byte and its bytes, as stored in
+            // the device record.
             for (int i = 0; i < CallSize; i++)
             {
                 aux = CallsData[i];

@@ -59,9 +59,8 @@ namespace HsTransferProtocolLibrary.Parsers
                     // This list is never read afterward. Its conversion still runs, and it throws
                     // if "Profiles" is missing.
                     List<object> listobject = array[i].SelectToken("Profiles").ToObject<List<object>>();
-                    // The cast to JObject throws InvalidCastException for a JSON null or a
-                    // non-object entry. So the item-is-null branch cannot catch those entries.
-                    foreach (JObject item in array[i].SelectToken("Profiles"))
+                    // A JSON null or a non-object entry gives a null item.
+                    foreach (JObject item in array[i].SelectToken("Profiles").Select(entry => entry as JObject))
                     {
                         if(item is null)
                         {
@@ -126,9 +125,10 @@ namespace HsTransferProtocolLibrary.Parsers
 
         public Profile DeepCopy()
         {
-            // MemberwiseClone is shallow. A CircuitProfile copy shares its CurvePoints list with
-            // the source.
+            // MemberwiseClone is shallow, so a CircuitProfile copy gets its own CurvePoints.
             Profile other = (Profile)this.MemberwiseClone();
+            if (other is CircuitProfile circuit && circuit.CurvePoints != null)
+                circuit.CurvePoints = circuit.CurvePoints.ConvertAll(point => new CurvePoints { X = point.X, Y = point.Y, EdgePoint = point.EdgePoint });
             return other;
         }
     }
