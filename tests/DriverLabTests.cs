@@ -86,6 +86,19 @@ public class DriverLabTests
     }
 
     [Fact]
+    public void GetManufacturers_ReleasesTheDatabase_WhenARowFailsToRead()
+    {
+        string path = MakeDatabase();
+        using SQLiteConnection other = new SQLiteConnection($"Data Source={path}; Default Timeout=1");
+        other.Open();
+        Insert(other, "INSERT INTO ir_code_ac VALUES (@a, @b, @c, @d, NULL)", (8, 1, 1, 20));
+        Insert(other, "INSERT INTO devicemodel_ircodeac VALUES (@a, @b)", (20, 8));
+
+        Assert.Throws<InvalidCastException>(() => new DriverLabImport(path).GetManufacturers());
+        Insert(other, "INSERT INTO manufacture VALUES (@a, @b)", (3, "Frost"));
+    }
+
+    [Fact]
     public void ModelSummaries_SkipOffAndDryTemperatures()
     {
         List<DriverLabManufacturer> manufacturers = new DriverLabImport(MakeDatabase()).GetManufacturers();

@@ -185,89 +185,96 @@ namespace DriverLabImportLibrary
 
             SQLiteConnection conn = OpenConnection();
 
-            if (conn != null)
+            try
             {
-                // 1. Getting manfs and its models
-                SQLiteCommand command = new SQLiteCommand(
-                                        "SELECT A.id, A.description, B.id, B.description, B.id_device " +
-                                        "FROM manufacture A, device_model B " +
-                                        "WHERE A.id = B.id_manufacture " +
-                                        (manufacturerID != 0 ? " AND A.id = " + manufacturerID.ToString() + " " : " ") +
-
-                                        // FILTERING BY DEVICE: 1 is the id for AC
-                                        " AND  B.id_device = 1 " +
-
-
-                                        " ORDER BY A.id ", conn);
-
-                // Rows are sorted by manufacturer id, so each manufacturer's models arrive
-                // together; the grouping below relies on that order.
-                SQLiteDataReader reader = command.ExecuteReader();
-
-                DriverLabManufacturer man = null;
-                // Starts at int.MaxValue so the first row always opens a new manufacturer; a real
-                // id equal to int.MaxValue would break this.
-                int lastManufacturerID = int.MaxValue;
-
-                while (reader.Read())
+                if (conn != null)
                 {
-                    int manufacturerIDRead = reader.GetInt32(0);
+                    // 1. Getting manfs and its models
+                    SQLiteCommand command = new SQLiteCommand(
+                                            "SELECT A.id, A.description, B.id, B.description, B.id_device " +
+                                            "FROM manufacture A, device_model B " +
+                                            "WHERE A.id = B.id_manufacture " +
+                                            (manufacturerID != 0 ? " AND A.id = " + manufacturerID.ToString() + " " : " ") +
 
-                    // A new manufacturer object is made only when the id changes, so every
-                    // following row of the same id adds its model to that object.
-                    if (manufacturerIDRead != lastManufacturerID)
+                                            // FILTERING BY DEVICE: 1 is the id for AC
+                                            " AND  B.id_device = 1 " +
+
+
+                                            " ORDER BY A.id ", conn);
+
+                    // Rows are sorted by manufacturer id, so each manufacturer's models arrive
+                    // together; the grouping below relies on that order.
+                    using (SQLiteDataReader reader = command.ExecuteReader())
                     {
-                        lastManufacturerID = manufacturerIDRead;
-                        man = new DriverLabManufacturer();
-                        man.Id = reader.GetInt32(0);
-                        man.Description = reader.GetString(1);
-
-                        manfs.Add(man);
-                    }
-
-                    DriverLabModel model = new DriverLabModel();
-
-                    model.Id = reader.GetInt32(2);
-                    model.Description = reader.GetString(3);
-
-                    man.Models.Add(model);
-
-                    model.Manufacturer = man;
-                }
-
-                // 2. Getting commands for each model
-                foreach (DriverLabManufacturer manLoop in manfs)
-                {
-                    foreach (DriverLabModel mod in manLoop.Models)
-                    {
-                        // Ordering by mode, fan, then temperature keeps each model's Commands list
-                        // grouped the same way, e.g. all COOL/LOW rows in rising temperature.
-                        command = new SQLiteCommand("SELECT A.id_device, A.id_ir_code_ac, B.id, B.id_mode, B.id_fan, B.temperature, B.code  " +
-                                                    "FROM devicemodel_ircodeac A, ir_code_ac B " +
-                                                    "WHERE A.id_device = "+mod.Id.ToString()+" " +
-                                                    " AND A.id_ir_code_ac = B.id " +
-                                                    " ORDER BY B.id_mode, B.id_fan, B.temperature ", conn);
-
-                        reader = command.ExecuteReader();
+                        DriverLabManufacturer man = null;
+                        // Starts at int.MaxValue so the first row always opens a new manufacturer; a real
+                        // id equal to int.MaxValue would break this.
+                        int lastManufacturerID = int.MaxValue;
 
                         while (reader.Read())
                         {
-                            DriverLabCommand cmd = new DriverLabCommand();
+                            int manufacturerIDRead = reader.GetInt32(0);
 
-                            cmd.Mode = (DriverLabCommand.ModeEnum)reader.GetInt32(3);
-                            cmd.FanMode = (DriverLabCommand.FanModeEnum)reader.GetInt32(4);
-                            cmd.Temperature = reader.GetInt32(5);
-                            cmd.IRCode = reader.GetString(6);
+                            // A new manufacturer object is made only when the id changes, so every
+                            // following row of the same id adds its model to that object.
+                            if (manufacturerIDRead != lastManufacturerID)
+                            {
+                                lastManufacturerID = manufacturerIDRead;
+                                man = new DriverLabManufacturer();
+                                man.Id = reader.GetInt32(0);
+                                man.Description = reader.GetString(1);
 
-                            mod.Commands.Add(cmd);
+                                manfs.Add(man);
+                            }
+
+                            DriverLabModel model = new DriverLabModel();
+
+                            model.Id = reader.GetInt32(2);
+                            model.Description = reader.GetString(3);
+
+                            man.Models.Add(model);
+
+                            model.Manufacturer = man;
+                        }
+                    }
+
+                    // 2. Getting commands for each model
+                    foreach (DriverLabManufacturer manLoop in manfs)
+                    {
+                        foreach (DriverLabModel mod in manLoop.Models)
+                        {
+                            // Ordering by mode, fan, then temperature keeps each model's Commands list
+                            // grouped the same way, e.g. all COOL/LOW rows in rising temperature.
+                            command = new SQLiteCommand("SELECT A.id_device, A.id_ir_code_ac, B.id, B.id_mode, B.id_fan, B.temperature, B.code  " +
+                                                        "FROM devicemodel_ircodeac A, ir_code_ac B " +
+                                                        "WHERE A.id_device = "+mod.Id.ToString()+" " +
+                                                        " AND A.id_ir_code_ac = B.id " +
+                                                        " ORDER BY B.id_mode, B.id_fan, B.temperature ", conn);
+
+                            using (SQLiteDataReader reader = command.ExecuteReader())
+                            {
+                                while (reader.Read())
+                                {
+                                    DriverLabCommand cmd = new DriverLabCommand();
+
+                                    cmd.Mode = (DriverLabCommand.ModeEnum)reader.GetInt32(3);
+                                    cmd.FanMode = (DriverLabCommand.FanModeEnum)reader.GetInt32(4);
+                                    cmd.Temperature = reader.GetInt32(5);
+                                    cmd.IRCode = reader.GetString(6);
+
+                                    mod.Commands.Add(cmd);
+                                }
+                            }
                         }
                     }
                 }
             }
-
-            // Runs even when nothing was read, leaving conn closed; the next OpenConnection opens
-            // it again.
-            CloseConnection();
+            finally
+            {
+                // Runs even when nothing was read or a read throws, leaving conn closed; the next
+                // OpenConnection opens it again.
+                CloseConnection();
+            }
 
             return manfs;
         }
