@@ -44,7 +44,7 @@ namespace BootloaderLibrary.Manager {
             udpSession1.OpenSession(new IPEndPoint(target, 2006));
             udpSession2.OpenSession(new IPEndPoint(target, 6234));
 
-            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession2.CloseSession(); });
+            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession1.CloseSession(); udpSession2.CloseSession(); });
             t.Start();
         }
 
@@ -55,7 +55,7 @@ namespace BootloaderLibrary.Manager {
             udpSession1.OpenSession(new IPEndPoint(target, 2006));
             udpSession2.OpenSession(new IPEndPoint(target, 6234));
 
-            Thread t = new Thread(() => { UpdateProcessorFirmwareWithPackageProcess(udpSession1, udpSession2, packageFilePath, driverGuid); udpSession2.CloseSession(); });
+            Thread t = new Thread(() => { UpdateProcessorFirmwareWithPackageProcess(udpSession1, udpSession2, packageFilePath, driverGuid); udpSession1.CloseSession(); udpSession2.CloseSession(); });
             t.Start();
         }
 
@@ -72,19 +72,17 @@ namespace BootloaderLibrary.Manager {
         /// <param name="hardwareGuid"></param>
         public void UpdateProcessorFirmwareWithPackageForcedMode(string ipAddress, string packageFilePath, int bootloaderCode, Guid hardwareGuid) {
             IPAddress target = ValidateIPAddress(ipAddress);
+            FirmwareFile file = ValidateExecutableFileFromPackage(packageFilePath, bootloaderCode, hardwareGuid);
+            if(file == null) {
+                return;
+            }
+
             UDPSession udpSession1 = new UDPSession();
             UDPSession udpSession2 = new UDPSession();
             udpSession1.OpenSession(new IPEndPoint(target, 2006));
             udpSession2.OpenSession(new IPEndPoint(target, 6234));
 
-            FirmwareFile file = ValidateExecutableFileFromPackage(packageFilePath, bootloaderCode, hardwareGuid);
-            if(file == null) {
-                udpSession1.CloseSession();
-                udpSession2.CloseSession();
-                return;
-            }
-
-            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession2.CloseSession(); });
+            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession1.CloseSession(); udpSession2.CloseSession(); });
             t.Start();
         }
         

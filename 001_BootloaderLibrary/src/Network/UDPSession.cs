@@ -15,6 +15,7 @@ namespace BootloaderLibrary.Network
         private UdpClient _udpClient;
         private bool _sessionOpen;
         private IPEndPoint _ipEndPoint;
+        private Thread _sendMessageThread;
 
         public const int SMARTHUB_PORT = 2006;
         public const int BOOTLOADER_PORT = 6234;
@@ -54,10 +55,11 @@ namespace BootloaderLibrary.Network
         }
 
         /// <summary>
-        /// Closes the UDP session
+        /// Closes the UDP session once a message sent without blocking has ended
         /// </summary>
         public void CloseSession()
         {
+            _sendMessageThread?.Join();
             _udpClient.Close();
             _sessionOpen = false;
         }
@@ -80,8 +82,8 @@ namespace BootloaderLibrary.Network
             {
                 // The message is sent on a separate thread, so the caller never gets a reply and
                 // always receives null.
-                Thread sendMessageThread = new Thread(() => SendMessageThread(message));
-                sendMessageThread.Start();
+                _sendMessageThread = new Thread(() => SendMessageThread(message));
+                _sendMessageThread.Start();
                 return default(UDPResponse);
             }
             else

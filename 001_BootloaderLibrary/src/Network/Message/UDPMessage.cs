@@ -14,8 +14,8 @@ namespace BootloaderLibrary.Network.Message
             ERASE_FLASH,
             JUMP_TO_APP,
             ENABLE_CYPHER,
-            WRITE_TO_FLASH,
-            READ_CRC = 7
+            READ_CRC = 7,
+            WRITE_TO_FLASH
         }
 
         /// <summary>
