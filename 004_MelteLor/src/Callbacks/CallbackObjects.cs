@@ -589,6 +589,8 @@ namespace MelteLor.Callbacks
         {
             if (data != null)
             {
+                if (data.Length < 12)
+                    return;
                 if(data.Length >= 12)
                 {
                     if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
@@ -659,6 +661,8 @@ namespace MelteLor.Callbacks
         {
             if (data != null)
             {
+                if (data.Length < 12)
+                    return;
                 if (data.Length >= 12)
                 {
                     if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
@@ -686,6 +690,8 @@ namespace MelteLor.Callbacks
         {
             if (data != null)
             {
+                if (data.Length < 12)
+                    return;
                 if (data.Length >= 12)
                 {
                     if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))

@@ -17,8 +17,11 @@ namespace MelteLor.Callbacks
 		{
 			if (data != null)
 			{
-				// A reply shorter than 12 bytes skips the header checks and still completes the
-				// call.
+				// A reply shorter than 12 bytes cannot be this call's reply.
+				if (data.Length < 12)
+				{
+					return;
+				}
 				if (data.Length >= 12)
 				{
 					if (!CallbackObject.ByteArrayCompare(data, CallbackObject.DEFAULT_HEADER, 0, 0, CallbackObject.DEFAULT_HEADER.Length))
@@ -34,7 +37,7 @@ namespace MelteLor.Callbacks
 						return;
 					}
 				}
-				// Only a matching or short, non-null reply gets here and ends the call.
+				// Only a matching, non-null reply gets here and ends the call.
 				this.RetainedRequest = false;
 				this.CallCompleted = true;
 			}

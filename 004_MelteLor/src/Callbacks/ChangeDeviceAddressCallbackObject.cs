@@ -17,8 +17,11 @@ namespace MelteLor.Callbacks
 		{
 			if (data != null)
 			{
-				// A reply shorter than 12 bytes skips the header checks and still completes the
-				// call.
+				// A reply shorter than 12 bytes cannot be this call's reply.
+				if (data.Length < 12)
+				{
+					return;
+				}
 				if (data.Length >= 12)
 				{
 					if (!CallbackObject.ByteArrayCompare(data, CallbackObject.DEFAULT_HEADER, 0, 0, CallbackObject.DEFAULT_HEADER.Length))

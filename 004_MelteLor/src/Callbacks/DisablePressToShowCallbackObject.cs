@@ -18,6 +18,7 @@ namespace MelteLor.Callbacks
         {
             if(data != null)
             {
+                if (data.Length < 12) { return; }
                 if (data.Length >= 12)
                 {
                     //check to see if the header is correct for this call object and call number
