@@ -484,17 +484,14 @@ namespace MelteLor.Callbacks
                 {
                     if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
                     {
-                        semaphore.Release();
                         return;
                     }
                     if (data[9] != Header_0)
                     {
-                        semaphore.Release();
                         return;
                     }
                     if (data[10] != Header_1)
                     {
-                        semaphore.Release();
                         return;
                     }
                     ProcessorInfo currentProc = new ProcessorInfo();
@@ -540,12 +537,10 @@ namespace MelteLor.Callbacks
                     }
                     AddProcessorInfo(currentProc);
                 }
-                semaphore.Release();
             }
-            catch
+            finally
             {
                 semaphore.Release();
-                throw;
             }
             RetainedRequest = true;
             if ((processorInfos.Count > 0))
@@ -591,15 +586,12 @@ namespace MelteLor.Callbacks
             {
                 if (data.Length < 12)
                     return;
-                if(data.Length >= 12)
-                {
-                    if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
-                        return;
-                    if (data[9] != Header_0)
-                        return;
-                    if (data[10] != Header_1)
-                        return;
-                }
+                if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
+                    return;
+                if (data[9] != Header_0)
+                    return;
+                if (data[10] != Header_1)
+                    return;
                 RetainedRequest = false;
                 CallCompleted = true;
             }
@@ -663,15 +655,12 @@ namespace MelteLor.Callbacks
             {
                 if (data.Length < 12)
                     return;
-                if (data.Length >= 12)
-                {
-                    if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
-                        return;
-                    if (data[9] != Header_0)
-                        return;
-                    if (data[10] != Header_1)
-                        return;
-                }
+                if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
+                    return;
+                if (data[9] != Header_0)
+                    return;
+                if (data[10] != Header_1)
+                    return;
                 RetainedRequest = false;
                 CallCompleted = true;
             }
@@ -692,15 +681,12 @@ namespace MelteLor.Callbacks
             {
                 if (data.Length < 12)
                     return;
-                if (data.Length >= 12)
-                {
-                    if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
-                        return;
-                    if (data[9] != Header_0)
-                        return;
-                    if (data[10] != Header_1)
-                        return;
-                }
+                if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length))
+                    return;
+                if (data[9] != Header_0)
+                    return;
+                if (data[10] != Header_1)
+                    return;
                 RetainedRequest = false;
                 CallCompleted = true;
             }

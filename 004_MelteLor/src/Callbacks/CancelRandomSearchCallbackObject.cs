@@ -22,20 +22,17 @@ namespace MelteLor.Callbacks
 				{
 					return;
 				}
-				if (data.Length >= 12)
+				if (!CallbackObject.ByteArrayCompare(data, CallbackObject.DEFAULT_HEADER, 0, 0, CallbackObject.DEFAULT_HEADER.Length))
 				{
-					if (!CallbackObject.ByteArrayCompare(data, CallbackObject.DEFAULT_HEADER, 0, 0, CallbackObject.DEFAULT_HEADER.Length))
-					{
-						return;
-					}
-					if (data[9] != this.Header_0)
-					{
-						return;
-					}
-					if (data[10] != this.Header_1)
-					{
-						return;
-					}
+					return;
+				}
+				if (data[9] != this.Header_0)
+				{
+					return;
+				}
+				if (data[10] != this.Header_1)
+				{
+					return;
 				}
 				// Only a matching, non-null reply gets here and ends the call.
 				this.RetainedRequest = false;

@@ -19,13 +19,10 @@ namespace MelteLor.Callbacks
             if (data != null)
             {
                 if (data.Length < 12) { return; }
-                if (data.Length >= 12)
-                {
-                    //check to see if the header is correct for this call object and call number
-                    if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length)) { return; }
-                    if (data[9] != Header_0) { return; }
-                    if (data[10] != Header_1) { return; }
-                }
+                //check to see if the header is correct for this call object and call number
+                if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length)) { return; }
+                if (data[9] != Header_0) { return; }
+                if (data[10] != Header_1) { return; }
                 RetainedRequest = false;
                 CallCompleted = true;
             }

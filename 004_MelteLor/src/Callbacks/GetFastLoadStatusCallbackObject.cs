@@ -23,12 +23,9 @@ namespace MelteLor.Callbacks
         {
             base.ParseData(data,ipEndPoint);
             if(data.Length < 211) { return; }
-            if(data.Length >= 15)
-            {
-                if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length)) { return; }
-                if(data[9] != Header_0) { return; }
-                if(data[10] != Header_1) { return; }
-            }
+            if (!ByteArrayCompare(data, DEFAULT_HEADER, 0, 0, DEFAULT_HEADER.Length)) { return; }
+            if(data[9] != Header_0) { return; }
+            if(data[10] != Header_1) { return; }
 
             if(this.FastLoadInfo == null)
             {
