@@ -68,11 +68,9 @@ namespace BootloaderLibrary.File {
                 var manifestEntry = archive.GetEntry("manifest.json")
                     ?? throw new Exception("manifest.json not found in package.");
 
-                FirmwareManifest manifest = new FirmwareManifest();
+                FirmwareManifest manifest;
                 using (var manifestStream = manifestEntry.Open()) {
-                    using (StreamReader sr = new StreamReader(manifestStream)) {   
-                        manifest = System.Text.Json.JsonSerializer.Deserialize<FirmwareManifest>(manifestStream);
-                    }
+                    manifest = System.Text.Json.JsonSerializer.Deserialize<FirmwareManifest>(manifestStream);
                 }
                 if(manifest == null)
                     throw new Exception("manifest.json is invalid.");
@@ -255,7 +253,7 @@ namespace BootloaderLibrary.File {
         /// the method.
         /// </summary>
         private static void ParseFirmwareFile(ref FirmwareFile file) {
-            HexRecord v = default(HexRecord);
+            HexRecord hexRecord = default(HexRecord);
 
             uint endAddress = 0;
             uint startAddress = 0;
@@ -264,79 +262,79 @@ namespace BootloaderLibrary.File {
             for(int i = 0; i < raw_fw_array.Length;i++) {
                 raw_fw_array[i] = 0xff;
             }
-            v.MaxAddress = 0;
-            v.MinAddress = UInt32.MaxValue;
+            hexRecord.MaxAddress = 0;
+            hexRecord.MinAddress = UInt32.MaxValue;
             for(int i = 0; i < file.Lines.Count; i++) {
                 byte[] record = file.Lines[i];
 
-                v.ByteCount = record[0];
-                v.RecordType = record[3];
-                v.Data = SubArray(record, 4, 0);
+                hexRecord.ByteCount = record[0];
+                hexRecord.RecordType = record[3];
+                hexRecord.Data = SubArray(record, 4, 0);
 
-                switch(v.RecordType) {
+                switch(hexRecord.RecordType) {
 
                     case RecordTypeCode.Data:
-                        v.Address = ((((UInt32)record[1]) << 8) & 0xFF00) | (((UInt32)record[2]) & 0x00FF);
-                        v.Address += v.linearBase + v.segmentBase;
+                        hexRecord.Address = ((((UInt32)record[1]) << 8) & 0xFF00) | (((UInt32)record[2]) & 0x00FF);
+                        hexRecord.Address += hexRecord.linearBase + hexRecord.segmentBase;
 
-                        UInt32 MappedAddress = GetMappedAddress(v.Address);
+                        UInt32 MappedAddress = GetMappedAddress(hexRecord.Address);
                         if(MappedAddress >= 0x9FC00000)
                             break;
 
 
                         //Update the end address and length for the new data record
-                        if(v.MaxAddress < (MappedAddress + v.ByteCount)) {
-                            v.MaxAddress = (MappedAddress + v.ByteCount);
+                        if(hexRecord.MaxAddress < (MappedAddress + hexRecord.ByteCount)) {
+                            hexRecord.MaxAddress = (MappedAddress + hexRecord.ByteCount);
                         }
 
                         //Update the start address
-                        if(v.MinAddress > MappedAddress) {
-                            v.MinAddress = MappedAddress;
+                        if(hexRecord.MinAddress > MappedAddress) {
+                            hexRecord.MinAddress = MappedAddress;
                         }
 
                         UInt32 copyStart = Physical2Virtual(MappedAddress);
                         int ri = 0;
-                        for(UInt32 q = copyStart; q < copyStart + v.ByteCount; q++) {
-                            raw_fw_array[q] = v.Data[ri++];
+                        for(UInt32 q = copyStart; q < copyStart + hexRecord.ByteCount; q++) {
+                            raw_fw_array[q] = hexRecord.Data[ri++];
                         }
                         break;
 
                     case RecordTypeCode.ExtendedSegmentAddress:
                         //Update the extended segment address
-                        v.segmentBase = (UInt32)((v.Data[0] << 12) & 0xff000) | (UInt32)((v.Data[1] << 4) & 0xff0);
-                        v.linearBase = 0;
+                        hexRecord.segmentBase = (UInt32)((hexRecord.Data[0] << 12) & 0xff000) | (UInt32)((hexRecord.Data[1] << 4) & 0xff0);
+                        hexRecord.linearBase = 0;
                         break;
 
                     case RecordTypeCode.ExtendedLinearAddress:
                         //Update the extended linear address
-                        v.linearBase = (UInt32)(((v.Data[0] << 24) & 0xff000000) | (v.Data[1] << 16) & 0x00ff0000);
-						v.segmentBase = 0;
+                        hexRecord.linearBase = (UInt32)(((hexRecord.Data[0] << 24) & 0xff000000) | (hexRecord.Data[1] << 16) & 0x00ff0000);
+						hexRecord.segmentBase = 0;
                         break;
 
                     default:
-                        v.segmentBase = 0;
-                        v.linearBase = 0;
+                        hexRecord.segmentBase = 0;
+                        hexRecord.linearBase = 0;
                         break;
                 }
             }
 
             //4-byte align
-            v.MinAddress = v.MinAddress - (v.MinAddress & 0x3);
+            hexRecord.MinAddress = hexRecord.MinAddress - (hexRecord.MinAddress & 0x3);
 
             //4-byte align
-            v.MaxAddress = (v.MaxAddress + 0x3) & ~0x3u;
+            hexRecord.MaxAddress = (hexRecord.MaxAddress + 0x3) & ~0x3u;
 
-            startAddress = v.MinAddress;
-            endAddress = v.MaxAddress;
+            startAddress = hexRecord.MinAddress;
+            endAddress = hexRecord.MaxAddress;
 
-            UInt32 copyStart2 = Physical2Virtual(startAddress);
+            UInt32 startOffset = Physical2Virtual(startAddress);
 
-            byte[] calcData = SubArray(raw_fw_array, copyStart2, (uint)(endAddress - startAddress));
+            byte[] calcData = SubArray(raw_fw_array, startOffset, endAddress - startAddress);
 
 
             //Update the file information for the parsed file.
             file.StartAddress = startAddress;
-            file.Lenght = (uint)(endAddress - startAddress);
+            file.Lenght = endAddress - startAddress;
             file.FileCrc = CRCCalculator.CalculateCRC(calcData);
         }
 
@@ -346,7 +344,7 @@ namespace BootloaderLibrary.File {
         /// <param name="phy_address"></param>
         /// <returns></returns>
         private static UInt32 Physical2Virtual(UInt32 phy_address) {
-            return (UInt32)(phy_address - 0x9D000000);
+            return phy_address - 0x9D000000;
         }
 
         /// <summary>
@@ -355,23 +353,22 @@ namespace BootloaderLibrary.File {
         /// <param name="address"></param>
         /// <returns></returns>
         private static UInt32 GetMappedAddress(UInt32 address) {
-            var ret = address | (0x80000000 & 0xf0000000);
-            return ret;
+            return address | (0x80000000 & 0xf0000000);
         }
 
         /// <summary>
         /// Copy a sub array of bytes into a new array.
         /// </summary>
         /// <param name="data">The source byte array.</param>
-        /// <param name="destination">The source byte array index to start copying from.</param>
+        /// <param name="startIndex">The source byte array index to start copying from.</param>
         /// <param name="length">The number of bytes to copy.</param>
         /// <returns></returns>
-        private static byte[] SubArray(byte[] data, UInt32 destination, UInt32 length) {
-            UInt32 len = length == 0 ? (UInt32)(data.Length - destination) : length;
+        private static byte[] SubArray(byte[] data, UInt32 startIndex, UInt32 length) {
+            UInt32 len = length == 0 ? (UInt32)(data.Length - startIndex) : length;
             byte[] result = new byte[len];
 
             UInt32 j = 0;
-            for(UInt32 i = destination; j < len; i++) {
+            for(UInt32 i = startIndex; j < len; i++) {
                 result[j++] = data[i];
             }
             return result;

@@ -39,23 +39,23 @@ namespace BootloaderLibrary.Manager {
         public void UpdateProcessorFirmware(string ipAddress, string filePath) {
             IPAddress target = ValidateIPAddress(ipAddress);
             FirmwareFile file = ValidateExecutableFile(filePath);
-            UDPSession udpSession1 = new UDPSession();
-            UDPSession udpSession2 = new UDPSession();
-            udpSession1.OpenSession(new IPEndPoint(target, 2006));
-            udpSession2.OpenSession(new IPEndPoint(target, 6234));
+            UDPSession networkSession = new UDPSession();
+            UDPSession bootloaderSession = new UDPSession();
+            networkSession.OpenSession(new IPEndPoint(target, UDPSession.SMARTHUB_PORT));
+            bootloaderSession.OpenSession(new IPEndPoint(target, UDPSession.BOOTLOADER_PORT));
 
-            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession1.CloseSession(); udpSession2.CloseSession(); });
+            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(networkSession, bootloaderSession, ref file); networkSession.CloseSession(); bootloaderSession.CloseSession(); });
             t.Start();
         }
 
         public void UpdateProcessorFirmwareWithPackage(string ipAddress, string packageFilePath, Guid driverGuid) {
             IPAddress target = ValidateIPAddress(ipAddress);
-            UDPSession udpSession1 = new UDPSession();
-            UDPSession udpSession2 = new UDPSession();
-            udpSession1.OpenSession(new IPEndPoint(target, 2006));
-            udpSession2.OpenSession(new IPEndPoint(target, 6234));
+            UDPSession networkSession = new UDPSession();
+            UDPSession bootloaderSession = new UDPSession();
+            networkSession.OpenSession(new IPEndPoint(target, UDPSession.SMARTHUB_PORT));
+            bootloaderSession.OpenSession(new IPEndPoint(target, UDPSession.BOOTLOADER_PORT));
 
-            Thread t = new Thread(() => { UpdateProcessorFirmwareWithPackageProcess(udpSession1, udpSession2, packageFilePath, driverGuid); udpSession1.CloseSession(); udpSession2.CloseSession(); });
+            Thread t = new Thread(() => { UpdateProcessorFirmwareWithPackageProcess(networkSession, bootloaderSession, packageFilePath, driverGuid); networkSession.CloseSession(); bootloaderSession.CloseSession(); });
             t.Start();
         }
 
@@ -77,56 +77,56 @@ namespace BootloaderLibrary.Manager {
                 return;
             }
 
-            UDPSession udpSession1 = new UDPSession();
-            UDPSession udpSession2 = new UDPSession();
-            udpSession1.OpenSession(new IPEndPoint(target, 2006));
-            udpSession2.OpenSession(new IPEndPoint(target, 6234));
+            UDPSession networkSession = new UDPSession();
+            UDPSession bootloaderSession = new UDPSession();
+            networkSession.OpenSession(new IPEndPoint(target, UDPSession.SMARTHUB_PORT));
+            bootloaderSession.OpenSession(new IPEndPoint(target, UDPSession.BOOTLOADER_PORT));
 
-            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(udpSession1, udpSession2, ref file); udpSession1.CloseSession(); udpSession2.CloseSession(); });
+            Thread t = new Thread(() => { UpdateProcessorFirmwareProcess(networkSession, bootloaderSession, ref file); networkSession.CloseSession(); bootloaderSession.CloseSession(); });
             t.Start();
         }
         
         /// <summary>
         /// Perform the firmware update process.
         /// </summary>
-        /// <param name="udpSession1"></param>
-        /// <param name="udpSession2"></param>
+        /// <param name="networkSession"></param>
+        /// <param name="bootloaderSession"></param>
         /// <param name="file"></param>
-        private void UpdateProcessorFirmwareProcess(UDPSession udpSession1, UDPSession udpSession2, ref FirmwareFile file) {
+        private void UpdateProcessorFirmwareProcess(UDPSession networkSession, UDPSession bootloaderSession, ref FirmwareFile file) {
             // Boot to the bootloader
-            if(EnterBootUpdateMode(udpSession1, udpSession2) == null)
+            if(EnterBootUpdateMode(networkSession, bootloaderSession) == null)
                 return;
 
             // Erase the flash memory space used for firmware
-            if(SendEraseFlash(udpSession2) == null)
+            if(SendEraseFlash(bootloaderSession) == null)
                 return;
 
             // Transfer the firmware data file
-            if(SendFirmwareData(udpSession2, ref file) == null)
+            if(SendFirmwareData(bootloaderSession, ref file) == null)
                 return;
 
             // Verify the firmware data
-            if(SendVerifyFlash(udpSession2, ref file) == null)
+            if(SendVerifyFlash(bootloaderSession, ref file) == null)
                 return;
 
             // Exit the bootloader and reboot the processor...
-            SendExitBootloaderMessage(udpSession2);
+            SendExitBootloaderMessage(bootloaderSession);
         }
 
         /// <summary>
         /// Start a processor firmware update.
         /// </summary>
-        /// <param name="udpSession1"></param>
-        /// <param name="udpSession2"></param>
+        /// <param name="networkSession"></param>
+        /// <param name="bootloaderSession"></param>
         /// <param name="packageFilePath"></param>
         /// <param name="driverGuid"></param>
-        private void UpdateProcessorFirmwareWithPackageProcess(UDPSession udpSession1, UDPSession udpSession2, string packageFilePath, Guid driverGuid) {
+        private void UpdateProcessorFirmwareWithPackageProcess(UDPSession networkSession, UDPSession bootloaderSession, string packageFilePath, Guid driverGuid) {
             // Boot to the bootloader
-            if(EnterBootUpdateMode(udpSession1, udpSession2) == null)
+            if(EnterBootUpdateMode(networkSession, bootloaderSession) == null)
                 return;
 
             // Make sure that we are in the bootloader
-            UDPResponseBootReadDeviceModel bootReadResponse = SendBootReadDeviceModel(udpSession2);
+            UDPResponseBootReadDeviceModel bootReadResponse = SendBootReadDeviceModel(bootloaderSession);
             if(bootReadResponse == null)
                 return;
 
@@ -148,29 +148,29 @@ namespace BootloaderLibrary.Manager {
                 file.Guid, file.bootloaderCode));
 
             // Erase the flash memory space used for firmware
-            if(SendEraseFlash(udpSession2) == null)
+            if(SendEraseFlash(bootloaderSession) == null)
                 return;
 
             // Transfer the firmware data file
-            if(SendFirmwareData(udpSession2, ref file) == null)
+            if(SendFirmwareData(bootloaderSession, ref file) == null)
                 return;
 
             // Verify the firmware data
-            if(SendVerifyFlash(udpSession2, ref file) == null)
+            if(SendVerifyFlash(bootloaderSession, ref file) == null)
                 return;
 
             // Exit the bootloader and reboot the processor...
-            SendExitBootloaderMessage(udpSession2);
+            SendExitBootloaderMessage(bootloaderSession);
         }
 
         /// <summary>
         /// Issue a reboot to the processor and stop the application, placing the processor
         /// into the bootloader.
         /// </summary>
-        /// <param name="udpSession1">Network UDP session for sending network based messages (port 2006).</param>
-        /// <param name="udpSession2">Network UDP session for sending bridge based messages (port 6234).</param>
+        /// <param name="networkSession">Network UDP session for sending network based messages (port 2006).</param>
+        /// <param name="bootloaderSession">Network UDP session for sending bridge based messages (port 6234).</param>
         /// <returns>BootInfo response from the bootloader upon entering the bootloader.</returns>
-        private UDPResponseQueryBootInfo? EnterBootUpdateMode(UDPSession udpSession1, UDPSession udpSession2) {
+        private UDPResponseQueryBootInfo? EnterBootUpdateMode(UDPSession networkSession, UDPSession bootloaderSession) {
             UDPMessageRebootSmarthub rebootMessage = new UDPMessageRebootSmarthub();
 
             UDPMessageQueryBootInfo queryBootInfo = new UDPMessageQueryBootInfo();
@@ -180,13 +180,13 @@ namespace BootloaderLibrary.Manager {
                 BootloaderStatus.BootloaderStatusEnum.REBOOTING_PROCESSOR));
 
             // Send a reboot command - does not expect a response
-            udpSession1.SendMessage(rebootMessage, true);
+            networkSession.SendMessage(rebootMessage, true);
 
             //Notify the status change handler that the bootloader is entering the bootloader.
             _progress.Report(new BootloaderStatus(
                 BootloaderStatus.BootloaderStatusEnum.ENTERING_BOOTLOADER));
 
-            UDPResponseQueryBootInfo queryBootResponse = (UDPResponseQueryBootInfo?) udpSession2.SendMessage(queryBootInfo, false);
+            UDPResponseQueryBootInfo queryBootResponse = (UDPResponseQueryBootInfo?) bootloaderSession.SendMessage(queryBootInfo, false);
             if(queryBootResponse == null) {
 
                 _progress.Report(new BootloaderStatus(
@@ -394,11 +394,11 @@ namespace BootloaderLibrary.Manager {
 
             HexFileLoader loader = new HexFileLoader();
             if(bootloaderCode == 14 && guid == System.Guid.Empty) {
-                _progress.Report(new BootloaderStatus((BootloaderStatus.BootloaderStatusEnum)(-1),$"Update firmware: Invalid configuration for bootloader code {bootloaderCode}"));
+                _progress.Report(new BootloaderStatus(BootloaderStatus.BootloaderStatusEnum.ERROR, $"Update firmware: Invalid configuration for bootloader code {bootloaderCode}"));
                 return null;
             }
             if(bootloaderCode == 5 && guid == System.Guid.Empty) {
-                _progress.Report(new BootloaderStatus((BootloaderStatus.BootloaderStatusEnum)(-1),$"Update firmware: Invalid configuration for bootloader code {bootloaderCode}"));
+                _progress.Report(new BootloaderStatus(BootloaderStatus.BootloaderStatusEnum.ERROR, $"Update firmware: Invalid configuration for bootloader code {bootloaderCode}"));
                 return null;
             }
 

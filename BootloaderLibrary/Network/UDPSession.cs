@@ -97,8 +97,6 @@ namespace BootloaderLibrary.Network
             UDPResponse udpResponse = null;
             byte[] dataBlock = null;
             byte[] receivedData = null;
-            udpResponse = null;
-            dataBlock = null;
 
             // Create a receive buffer ready to receive data
             SemaphoreSlim receiveDataEvent = new SemaphoreSlim(0, 1);

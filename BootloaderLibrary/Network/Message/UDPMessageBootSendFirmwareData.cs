@@ -40,19 +40,19 @@ namespace BootloaderLibrary.Network.Message
             byte[] command = new byte[1];
             command[0] = 0x03;
 
-            int sixteenChunks = 0;
-            byte[] sixTeenPackets = new byte[0];
+            int packedLineCount = 0;
+            byte[] packedLines = new byte[0];
 
             // The condition is checked before incrementing, so up to 11 lines are packed per
             // block, not 16 or 10.
-            while (sixteenChunks <= 10 && mFile.Lines.Count > FilePointer)
+            while (packedLineCount <= 10 && mFile.Lines.Count > FilePointer)
             {
-                sixteenChunks++;
-                sixTeenPackets = CombineByteArray(sixTeenPackets, mFile.Lines[FilePointer++]);
+                packedLineCount++;
+                packedLines = CombineByteArray(packedLines, mFile.Lines[FilePointer++]);
             }
 
             // The CRC covers the command byte and the line data but not itself.
-            dataBuffer = CombineByteArray(command, sixTeenPackets);
+            dataBuffer = CombineByteArray(command, packedLines);
 
             ushort calcCrc = CRCCalculator.CalculateCRC(dataBuffer);
             command = new byte[2];
@@ -67,7 +67,7 @@ namespace BootloaderLibrary.Network.Message
             {
                 // Percent is taken after the pointer advances. Example: 55 of 200 lines sent gives
                 // 27.
-                int newProcentDone = (int)(((float)FilePointer / (float)mFile.Lines.Count) * 100f);
+                int newProcentDone = (int)(((float)FilePointer / mFile.Lines.Count) * 100f);
                 // Reports only when the whole-number percent rises, so at most about 101 reports
                 // per transfer.
                 if (newProcentDone > mPercentDone)

@@ -135,7 +135,7 @@ namespace BootloaderLibrary.Network.Response
                 }
 
                 memoryStream.Position = 0;
-                return Encoding.UTF8.GetString(memoryStream.ToArray()); ;
+                return Encoding.UTF8.GetString(memoryStream.ToArray());
             }
         }
         /// <summary>
@@ -219,7 +219,7 @@ namespace BootloaderLibrary.Network.Response
 
             // Only bytes +2 to +5 are used, as a big-endian count of seconds after the Unix
             // epoch; bytes +0 and +1 are ignored.
-            long offset = (long)(((long)array[startPos + 2] << 24) + ((long)array[startPos + 3] << 16) + ((long)array[startPos + 4] << 8) + (long)array[startPos + 5]);
+            long offset = ((long)array[startPos + 2] << 24) + ((long)array[startPos + 3] << 16) + ((long)array[startPos + 4] << 8) + array[startPos + 5];
 
             return (DateTime.UnixEpoch + TimeSpan.FromSeconds(offset));
         }
