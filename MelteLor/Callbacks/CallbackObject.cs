@@ -206,9 +206,8 @@ namespace MelteLor.Callbacks
 			{
 				return DateTime.MinValue;
 			}
-			long i = ((long)array[startPos + 2] << 24) + ((long)array[startPos + 3] << 16) + ((long)array[startPos + 4] << 8) + array[startPos + 5];
-			TimeSpan _t = TimeSpan.FromSeconds(i);
-			return DateTime.UnixEpoch + TimeSpan.FromSeconds(i);
+			long seconds = ((long)array[startPos + 2] << 24) + ((long)array[startPos + 3] << 16) + ((long)array[startPos + 4] << 8) + array[startPos + 5];
+			return DateTime.UnixEpoch + TimeSpan.FromSeconds(seconds);
 		}
 
 		/// <summary>

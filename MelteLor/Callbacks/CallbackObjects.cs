@@ -543,7 +543,7 @@ namespace MelteLor.Callbacks
                 semaphore.Release();
             }
             RetainedRequest = true;
-            if ((processorInfos.Count > 0))
+            if (processorInfos.Count > 0)
                 CallCompleted = true;
             else
                 CallCompleted = false;

@@ -6,7 +6,7 @@ namespace MelteLor.Callbacks
 	{
 		public override byte Header_1 { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)207;
+		public override byte Header_0 { get; set; } = 207;
 
 		public CancelRandomSearchCallbackObject()
 			: base()

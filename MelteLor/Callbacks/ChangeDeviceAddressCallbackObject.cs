@@ -4,9 +4,9 @@ namespace MelteLor.Callbacks
 {
 	public class ChangeDeviceAddressCallbackObject : CallbackObject
 	{
-		public override byte Header_0 { get; set; } = (byte)207;
+		public override byte Header_0 { get; set; } = 207;
 
-		public override byte Header_1 { get; set; } = (byte)5;
+		public override byte Header_1 { get; set; } = 5;
 
 		public ChangeDeviceAddressCallbackObject()
 			: base()

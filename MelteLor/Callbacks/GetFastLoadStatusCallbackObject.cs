@@ -39,9 +39,9 @@ namespace MelteLor.Callbacks
             this.FastLoadInfo.TotalRegistries = ExtractLittleEndianFromByteArray(data, 24);
             this.FastLoadInfo.Status = (FastLoadInfo.FastLoadInfoStatus)data[26];
             this.FastLoadInfo.ACNETAddress = ExtractLittleEndianFromByteArray(data, 32);
-            this.FastLoadInfo.DeviceID = (int)data[34];
-            this.FastLoadInfo.CurrentRegistryCallNumber = (int)data[35];
-            this.FastLoadInfo.CurrentRegistryTotalCallNumber = (int)data[36];
+            this.FastLoadInfo.DeviceID = data[34];
+            this.FastLoadInfo.CurrentRegistryCallNumber = data[35];
+            this.FastLoadInfo.CurrentRegistryTotalCallNumber = data[36];
             this.FastLoadInfo.IRUpdateAddress = ExtractLittleEndianFromByteArray(data, 37);
             this.FastLoadInfo.IRFileTransferedBytes = ExtractLittleEndianFromByteArray(data, 39);
             this.FastLoadInfo.IRFileTotalBytes = ExtractLittleEndianFromByteArray(data, 41);

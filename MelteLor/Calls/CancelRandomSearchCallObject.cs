@@ -7,7 +7,7 @@ namespace MelteLor.Calls
 	{
 		public override byte Header_1 { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)207;
+		public override byte Header_0 { get; set; } = 207;
 
 		public CancelRandomSearchCallObject()
 			: base()
@@ -25,7 +25,7 @@ namespace MelteLor.Calls
 			}
 			this.dataBuffer[i++] = this.Header_0;
 			this.dataBuffer[i++] = this.Header_1;
-			this.dataBuffer[i++] = (byte)0;
+			this.dataBuffer[i++] = 0;
 			return this.dataBuffer;
 		}
 	}

@@ -10,9 +10,9 @@ namespace MelteLor.Calls
 	{
 		private int Address { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)207;
+		public override byte Header_0 { get; set; } = 207;
 
-		public override byte Header_1 { get; set; } = (byte)5;
+		public override byte Header_1 { get; set; } = 5;
 
 		private ChangeDeviceAddressCallObject.ChangeDeviceAddressModeEnum ChangeDeviceAddressMode { get; set; } = ChangeDeviceAddressCallObject.ChangeDeviceAddressModeEnum.NOT_DEFINED;
 
@@ -65,7 +65,6 @@ namespace MelteLor.Calls
 				throw new Exception("Modo de mudança de endereço não definida");
 			}
 			int i = 0;
-			i = 0;
 			while (i < CallObject.DEFAULT_HEADER.Length)
 			{
 				this.dataBuffer[i] = CallObject.DEFAULT_HEADER[i];

@@ -10,9 +10,9 @@ namespace MelteLor.Calls
 	{
 		private string SerialNumber { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)3;
+		public override byte Header_0 { get; set; } = 3;
 
-		public override byte Header_1 { get; set; } = (byte)123;
+		public override byte Header_1 { get; set; } = 123;
 
 		private byte[] CurrentIP { get; set; } = new byte[4];
 
@@ -26,7 +26,7 @@ namespace MelteLor.Calls
 		/// An address that fails to parse leaves its four bytes as 0.0.0.0. An IPv6 address would
 		/// parse, but only its first 4 bytes are copied.
 		/// </summary>
-		public ChangeProcessorIPCallObject(string serialNumber, string currentIP, string newÌP, string newIPMask, string newGateway)
+		public ChangeProcessorIPCallObject(string serialNumber, string currentIP, string newIP, string newIPMask, string newGateway)
 		{
 			this.SerialNumber = serialNumber;
 			IPAddress currentIp;
@@ -39,7 +39,7 @@ namespace MelteLor.Calls
 				this.CurrentIP[3] = currentIp.GetAddressBytes()[3];
 			}
 			IPAddress ip;
-			IPAddress.TryParse(newÌP, out ip);
+			IPAddress.TryParse(newIP, out ip);
 			if (ip != null)
 			{
 				this.NewIP[0] = ip.GetAddressBytes()[0];
@@ -71,7 +71,6 @@ namespace MelteLor.Calls
 		{
 			int i = 0;
 			this.dataBuffer = new byte[44];
-			i = 0;
 			while (i < CallObject.DEFAULT_HEADER.Length)
 			{
 				this.dataBuffer[i] = CallObject.DEFAULT_HEADER[i];

@@ -15,7 +15,7 @@ namespace MelteLor.Calls
 
 		public override byte Header_1 { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)211;
+		public override byte Header_0 { get; set; } = 211;
 
 		public CloudDataCallObject()
 			: base()
@@ -86,7 +86,6 @@ namespace MelteLor.Calls
 				this.dataBuffer = new byte[46];
 			}
 			int i = 0;
-			i = 0;
 			while (i < CallObject.DEFAULT_HEADER.Length)
 			{
 				this.dataBuffer[i] = CallObject.DEFAULT_HEADER[i];

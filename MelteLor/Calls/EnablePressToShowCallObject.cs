@@ -5,9 +5,9 @@ namespace MelteLor.Calls
 	/// </summary>
 	public class EnablePressToShowCallObject : CallObject
 	{
-		public override byte Header_0 { get; set; } = (byte)207;
+		public override byte Header_0 { get; set; } = 207;
 
-		public override byte Header_1 { get; set; } = (byte)3;
+		public override byte Header_1 { get; set; } = 3;
 
 		public EnablePressToShowCallObject()
 		{
@@ -23,7 +23,7 @@ namespace MelteLor.Calls
 			}
 			this.dataBuffer[i++] = this.Header_0;
 			this.dataBuffer[i++] = this.Header_1;
-			this.dataBuffer[i++] = (byte)0;
+			this.dataBuffer[i++] = 0;
 			return this.dataBuffer;
 		}
 	}

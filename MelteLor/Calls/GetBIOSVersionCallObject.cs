@@ -5,9 +5,9 @@ namespace MelteLor.Calls
 	/// </summary>
 	public class GetBIOSVersionCallObject : CallObject
 	{
-		public override byte Header_0 { get; set; } = (byte)4;
+		public override byte Header_0 { get; set; } = 4;
 
-		public override byte Header_1 { get; set; } = (byte)9;
+		public override byte Header_1 { get; set; } = 9;
 
 		public GetBIOSVersionCallObject()
 		{

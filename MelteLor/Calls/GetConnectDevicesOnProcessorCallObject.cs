@@ -4,9 +4,9 @@ namespace MelteLor.Calls
 	{
 		public int ReadIndex { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)100;
+		public override byte Header_0 { get; set; } = 100;
 
-		public override byte Header_1 { get; set; } = (byte)1;
+		public override byte Header_1 { get; set; } = 1;
 
 		public GetConnectDevicesOnProcessorCallObject()
 			: base()

@@ -10,9 +10,9 @@ namespace MelteLor.Calls
 
 		private int stsRx = 0;
 
-		public override byte Header_0 { get; set; } = (byte)10;
+		public override byte Header_0 { get; set; } = 10;
 
-		public override byte Header_1 { get; set; } = (byte)2;
+		public override byte Header_1 { get; set; } = 2;
 
 		public GetDownloadPackageSliceCallObject(int Staterx)
 			: base()
@@ -49,7 +49,7 @@ namespace MelteLor.Calls
 			}
 			this.dataBuffer[i++] = (byte)GetDownloadPackageSliceCallObject.GP_PACKAGE;
 			this.dataBuffer[i++] = (byte)GetDownloadPackageSliceCallObject.GP_DOWNLOAD;
-			this.dataBuffer[i++] = (byte)0;
+			this.dataBuffer[i++] = 0;
 			// The byte offset is StateRx × 512, sent as 16-bit little-endian. For example, StateRx
 			// 3 gives 1536, sent as 0x00, 0x06. From StateRx 128 on, the offset wraps past 65535.
 			this.dataBuffer[i++] = (byte)(this.stsRx * GetDownloadPackageSliceCallObject.GP_BLOCK);

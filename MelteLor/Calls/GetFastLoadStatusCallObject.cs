@@ -6,7 +6,7 @@ namespace MelteLor.Calls
 
 		public override byte Header_1 { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)206;
+		public override byte Header_0 { get; set; } = 206;
 
 		public GetFastLoadStatusCallObject()
 			: base()

@@ -6,9 +6,9 @@ namespace MelteLor.Calls
 
 		private int ReadPosition { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)205;
+		public override byte Header_0 { get; set; } = 205;
 
-		public override byte Header_1 { get; set; } = (byte)1;
+		public override byte Header_1 { get; set; } = 1;
 
 		public GetLearnableLightsCallObject(int idGrupo)
 			: base()

@@ -4,7 +4,7 @@ namespace MelteLor.Calls
 	{
 		public override byte Header_1 { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)3;
+		public override byte Header_0 { get; set; } = 3;
 
 		public GetProcessorsOnNetworkCallObject()
 			: base()

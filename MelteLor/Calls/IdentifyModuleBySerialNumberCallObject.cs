@@ -4,9 +4,9 @@ namespace MelteLor.Calls
 	{
 		private bool PiscaLedsBeep = false;
 
-		public override byte Header_0 { get; set; } = (byte)1;
+		public override byte Header_0 { get; set; } = 1;
 
-		public override byte Header_1 { get; set; } = (byte)1;
+		public override byte Header_1 { get; set; } = 1;
 
 		private byte[] SerialNumber { get; set; } = new byte[6];
 

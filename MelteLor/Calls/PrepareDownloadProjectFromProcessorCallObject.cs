@@ -10,9 +10,9 @@ namespace MelteLor.Calls
 
 		private int addr = 0;
 
-		public override byte Header_0 { get; set; } = (byte)10;
+		public override byte Header_0 { get; set; } = 10;
 
-		public override byte Header_1 { get; set; } = (byte)3;
+		public override byte Header_1 { get; set; } = 3;
 
 		public PrepareDownloadProjectFromProcessorCallObject()
 			: base()
@@ -55,7 +55,7 @@ namespace MelteLor.Calls
 			}
 			this.dataBuffer[i++] = (byte)PrepareDownloadProjectFromProcessorCallObject.GP_PACKAGE;
 			this.dataBuffer[i++] = (byte)PrepareDownloadProjectFromProcessorCallObject.GP_DOWNLOAD;
-			this.dataBuffer[i++] = (byte)0;
+			this.dataBuffer[i++] = 0;
 			this.dataBuffer[i++] = 2;
 			// The block address is 16-bit little-endian. For example, 1000 becomes 0xE8, 0x03.
 			this.dataBuffer[i++] = (byte)this.addr;

@@ -2,9 +2,9 @@ namespace MelteLor.Calls
 {
 	public class RestartNetworkCallObject : CallObject
 	{
-		public override byte Header_0 { get; set; } = (byte)1;
+		public override byte Header_0 { get; set; } = 1;
 
-		public override byte Header_1 { get; set; } = (byte)7;
+		public override byte Header_1 { get; set; } = 7;
 
 		public RestartNetworkCallObject()
 			: base()

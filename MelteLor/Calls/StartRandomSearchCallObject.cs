@@ -8,9 +8,9 @@ namespace MelteLor.Calls
 
 		public bool StayPolling { get; set; }
 
-		public override byte Header_0 { get; set; } = (byte)207;
+		public override byte Header_0 { get; set; } = 207;
 
-		public override byte Header_1 { get; set; } = (byte)1;
+		public override byte Header_1 { get; set; } = 1;
 
 		public StartRandomSearchCallObject()
 			: base()
