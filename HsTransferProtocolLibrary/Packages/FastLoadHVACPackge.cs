@@ -52,7 +52,7 @@ namespace HsTransferProtocolLibrary.Packages
         }
 
         /// <summary>
-        /// This fills the first 4096-byte block. ImageIdx never reads past 524288 bytes or past the
+        /// This fills the first 4096-byte block. ImageIdx never reads past FASTLOAD_IMAGE_SIZE bytes or past the
         /// end of the buffer. Slots left unfilled keep their old contents, unlike in
         /// LoadNextDataBlockId, which pads with 0xFF.
         /// </summary>
@@ -61,7 +61,7 @@ namespace HsTransferProtocolLibrary.Packages
             /* Update the buffer with the current block */
             for (int i = 0; i < 4096; i++)
             {
-                if (ImageIdx < 524288 && ImageIdx < hvac.FileDataBuff.Length)
+                if (ImageIdx < Defines.FASTLOAD_IMAGE_SIZE && ImageIdx < hvac.FileDataBuff.Length)
                 {
                     TxDataBlock[i] = hvac.FileDataBuff[ImageIdx++];
                 }
@@ -102,7 +102,7 @@ namespace HsTransferProtocolLibrary.Packages
                 for (int i = 0; i < 4096; i++)
                 {
 
-                    if (ImageIdx < 524288 && ImageIdx < hvac.FileDataBuff.Length)
+                    if (ImageIdx < Defines.FASTLOAD_IMAGE_SIZE && ImageIdx < hvac.FileDataBuff.Length)
                     {
                         TxDataBlock[i] = hvac.FileDataBuff[ImageIdx++];
                     }

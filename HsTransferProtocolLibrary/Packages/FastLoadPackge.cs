@@ -90,7 +90,7 @@ namespace HsTransferProtocolLibrary.Packages
             for (int i = 0; i < 9; i++)
                 FastLoadImage[i] = 0;
             /* get the position as the first device on fastload image*/
-            FastLoadImage[9] = (byte)Defines.FASTLOAD_HEADER_SIZE;
+            FastLoadImage[9] = Defines.FASTLOAD_HEADER_SIZE;
         }
 
         /// <summary>
@@ -229,12 +229,12 @@ namespace HsTransferProtocolLibrary.Packages
         /// Array that contains all the device instructions, including address, name, calls and fastload recording commands. 
         /// Must be small enough to get loaded by the HSNet.
         /// </summary>
-        public byte[] deviceData = new byte[524288];
+        public byte[] deviceData = new byte[Defines.FASTLOAD_IMAGE_SIZE];
 
         /// <summary>
         /// Expected Size for a single device call array lenght.
         /// </summary>
-        private byte[] CallsData = new byte[524288];
+        private byte[] CallsData = new byte[Defines.FASTLOAD_IMAGE_SIZE];
         private int CallCount;
 		private int CallSize;
 		private int CallDataPos;
@@ -282,7 +282,7 @@ namespace HsTransferProtocolLibrary.Packages
             ReadDeviceName(ExtName);
             deviceData[CurrentPos++] = 0;
             // Byte 28 is written as 0 here, and EndRecord later overwrites it with the call count.
-            deviceData[CurrentPos++] = (byte)Defines.FASTLOAD_DEVICE_HEADER_SIZE;
+            deviceData[CurrentPos++] = Defines.FASTLOAD_DEVICE_HEADER_SIZE;
 
             CallDataPos = 0;
             CallSize = 0;
@@ -379,7 +379,7 @@ namespace HsTransferProtocolLibrary.Packages
                 {
                     if ((crc & 0x8000) > 0)
                     {
-                        crc = (ushort)((crc << 1));
+                        crc = (ushort)(crc << 1);
                         crc ^= 0x1021;
                     }
                     else

@@ -15,8 +15,8 @@ namespace HsTransferProtocolLibrary.Parsers
 
 	internal class PulsarParser
 	{
-        JObject Jkp;
-        List<PulsarButtonCompiler> lstKeypadButtonCompiled = null;
+        JObject Jpulsar;
+        List<PulsarButtonCompiler> lstPulsarButtonCompiled = null;
 		/// <summary>
 		/// Construtor
 		/// </summary>
@@ -24,8 +24,8 @@ namespace HsTransferProtocolLibrary.Parsers
 		public PulsarParser(string json)
         {
             // The button list is not read here. It is parsed on first use of
-            // LstKeypadButtonCompiled.
-            Jkp = JObject.Parse(json);
+            // LstPulsarButtonCompiled.
+            Jpulsar = JObject.Parse(json);
         }
 
         public int HsnetAddress
@@ -34,25 +34,25 @@ namespace HsTransferProtocolLibrary.Parsers
             {
                 // An explicit int cast throws when the key is absent or null. This holds for every
                 // int getter in this class.
-                return (int)Jkp.SelectToken("HsnetAddress");
+                return (int)Jpulsar.SelectToken("HsnetAddress");
             }
         }
 
-        public List<PulsarButtonCompiler> LstKeypadButtonCompiled
+        public List<PulsarButtonCompiler> LstPulsarButtonCompiled
         {
             get
             {
                 // The list is cached after the first read. Later changes to a returned list stay
                 // visible to later reads.
-                if (lstKeypadButtonCompiled == null)
+                if (lstPulsarButtonCompiled == null)
                 {
                     // The key is "lstpulsarButtonCompiled", with a lower-case p. A missing key
                     // makes aux null, so ToObject throws.
-                    JArray aux = (JArray)Jkp.SelectToken("lstpulsarButtonCompiled");
-                    lstKeypadButtonCompiled = aux.ToObject<List<PulsarButtonCompiler>>();
+                    JArray aux = (JArray)Jpulsar.SelectToken("lstpulsarButtonCompiled");
+                    lstPulsarButtonCompiled = aux.ToObject<List<PulsarButtonCompiler>>();
                 }
 
-                return lstKeypadButtonCompiled;
+                return lstPulsarButtonCompiled;
             }
         }
 
@@ -61,7 +61,7 @@ namespace HsTransferProtocolLibrary.Parsers
         {
             get
             {
-                return (int)Jkp.SelectToken("InitialSlotPort");
+                return (int)Jpulsar.SelectToken("InitialSlotPort");
             }
         }
 
@@ -69,7 +69,7 @@ namespace HsTransferProtocolLibrary.Parsers
         {
             get
             {
-                return (int)Jkp.SelectToken("DebounceChave");
+                return (int)Jpulsar.SelectToken("DebounceChave");
             }
         }
 
@@ -77,7 +77,7 @@ namespace HsTransferProtocolLibrary.Parsers
         {
             get
             {
-                return (int)Jkp.SelectToken("InicioDimmer");
+                return (int)Jpulsar.SelectToken("InicioDimmer");
             }
         }
 
@@ -85,7 +85,7 @@ namespace HsTransferProtocolLibrary.Parsers
         {
             get
             {
-                return (int)Jkp.SelectToken("DebouncePulsos");
+                return (int)Jpulsar.SelectToken("DebouncePulsos");
             }
         }
 
@@ -94,7 +94,7 @@ namespace HsTransferProtocolLibrary.Parsers
         {
             get
             {
-                return (int)Jkp.SelectToken("DebounceSensor");
+                return (int)Jpulsar.SelectToken("DebounceSensor");
             }
         }
 
@@ -102,21 +102,21 @@ namespace HsTransferProtocolLibrary.Parsers
         {
             get
             {
-                return (int)Jkp.SelectToken("modelId");
+                return (int)Jpulsar.SelectToken("modelId");
             }
         }
         public string FwName
         {
             get
             {
-                return (string)Jkp.SelectToken("FwName");
+                return (string)Jpulsar.SelectToken("FwName");
             }
         }
         public string FwExtName
         {
             get
             {
-                return (string)Jkp.SelectToken("FwExtName");
+                return (string)Jpulsar.SelectToken("FwExtName");
             }
         }
     }
