@@ -52,8 +52,8 @@ namespace HsTransferProtocolLibrary.Packages
         }
 
         /// <summary>
-        /// This fills the first 4096-byte block. ImageIdx never reads past FASTLOAD_IMAGE_SIZE bytes or past the
-        /// end of the buffer. Slots left unfilled keep their old contents, unlike in
+        /// This fills the first 4096-byte block. ImageIdx never reads past FASTLOAD_IMAGE_SIZE bytes
+        /// or past the end of the buffer. Slots left unfilled keep their old contents, unlike in
         /// LoadNextDataBlockId, which pads with 0xFF.
         /// </summary>
         public void StartUpload()
